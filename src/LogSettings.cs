@@ -1,3 +1,4 @@
+using FullInspector;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,4 @@
+using FullInspector;
 using UnityEngine;
 
 /// <summary>

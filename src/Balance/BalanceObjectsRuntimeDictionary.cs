@@ -1,3 +1,4 @@
+using Logs;
 using System.Collections.Generic;
 using UnityEngine;
 

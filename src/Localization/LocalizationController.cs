@@ -1,3 +1,4 @@
+using Logs;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,3 +1,4 @@
+using FullInspector;
 using System;
 using UnityEngine;
 

@@ -9,13 +9,9 @@ using UnityEngine;
 using System.IO;
 using Newtonsoft.Json;
 using UnityEngine.SceneManagement;
-using DragonPlus;
-using DragonPlus.ConfigHub;
 using BellaNo;
 using FullInspector;
-using CYTARO.Analytics;
 using System.Collections;
-using Crystonite.Tests;
 
 #endregion
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BellaNo;
-using DragonPlus;
 using UnityEngine;
 using UnityEngine.Events;
 using FullInspector;

@@ -1,4 +1,3 @@
-using StringResEditor2.Opcodes;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using System.Collections.Generic;
 
 namespace System.Collections.ObjectModel

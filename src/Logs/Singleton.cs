@@ -1,0 +1,19 @@
+namespace Logs.Internal
+{
+    public class Singleton<T> where T : class, new()
+    {
+        static T instance;
+
+        public static T Instance
+        {
+            get
+            {
+                if (instance == null)
+                {
+                    instance = new T();
+                }
+                return instance;
+            }
+        }
+    }
+}

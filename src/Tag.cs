@@ -1,0 +1,4 @@
+public class Tag
+{
+    public string Name;
+}

@@ -1,0 +1,133 @@
+// Stand-in for the Unity engine's Resources: assets are files in any folder named "Resources"
+// under Application.dataPath. ScriptableObjects are JSON files filled the way the inspector
+// serializer would; a TextAsset gets the file's text.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        public TextAsset(string text)
+        {
+            this.text = text;
+        }
+
+        public string text { get; private set; }
+    }
+
+    public static class Resources
+    {
+        static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+
+        public static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings
+        {
+            TypeNameHandling = TypeNameHandling.Auto,
+            ContractResolver = new InspectorContractResolver(),
+            ObjectCreationHandling = ObjectCreationHandling.Replace
+        };
+
+        public static T Load<T>(string path) where T : Object
+        {
+            return Load(path, typeof(T)) as T;
+        }
+
+        public static Object Load(string path, Type type)
+        {
+            var file = FindFile(path);
+            if (file == null)
+                return null;
+            var key = file + "|" + type.FullName;
+            Object asset;
+            if (loaded.TryGetValue(key, out asset) && asset)
+                return asset;
+            asset = Create(file, type);
+            if (asset != null)
+                loaded[key] = asset;
+            return asset;
+        }
+
+        internal static void UnloadAll()
+        {
+            loaded.Clear();
+        }
+
+        static string FindFile(string path)
+        {
+            if (!Directory.Exists(Application.dataPath))
+                return null;
+            foreach (var folder in Directory.GetDirectories(Application.dataPath, "Resources", SearchOption.AllDirectories))
+            {
+                var full = Path.Combine(folder, path);
+                var dir = Path.GetDirectoryName(full);
+                if (!Directory.Exists(dir))
+                    continue;
+                var name = Path.GetFileName(full);
+                var match = Directory.GetFiles(dir, name + ".*")
+                    .FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name && !f.EndsWith(".meta"));
+                if (match != null)
+                    return match;
+            }
+            return null;
+        }
+
+        static Object Create(string file, Type type)
+        {
+            var text = File.ReadAllText(file);
+            if (type == typeof(TextAsset) || type == typeof(Object))
+                return new TextAsset(text) { name = Path.GetFileNameWithoutExtension(file) };
+            if (!typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAbstract)
+                return null;
+            var asset = (ScriptableObject)Activator.CreateInstance(type, true);
+            asset.name = Path.GetFileNameWithoutExtension(file);
+            JsonConvert.PopulateObject(text, asset, JsonSettings);
+            ScriptableObject.Awaken(asset);
+            return asset;
+        }
+    }
+
+    /// <summary>
+    /// Writes [SerializeField] private fields and auto-properties with private setters, as the
+    /// inspector serializer does.
+    /// </summary>
+    public class InspectorContractResolver : DefaultContractResolver
+    {
+        protected override List<MemberInfo> GetSerializableMembers(Type objectType)
+        {
+            var members = new List<MemberInfo>();
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            for (var type = objectType; type != null && type != typeof(object); type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(flags))
+                {
+                    if (field.IsPublic || field.IsDefined(typeof(SerializeField), true))
+                    {
+                        if (!field.IsDefined(typeof(NonSerializedAttribute), true) && !field.Name.Contains("<"))
+                            members.Add(field);
+                    }
+                }
+                foreach (var property in type.GetProperties(flags))
+                {
+                    if (property.GetIndexParameters().Length == 0 && property.GetSetMethod(true) != null && property.GetGetMethod(true) != null
+                        && (property.GetGetMethod(true).IsPublic || property.IsDefined(typeof(SerializeField), true))
+                        && !(type.Namespace ?? "").StartsWith("UnityEngine"))
+                        members.Add(property);
+                }
+            }
+            return members;
+        }
+
+        protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+        {
+            var property = base.CreateProperty(member, memberSerialization);
+            property.Readable = true;
+            property.Writable = true;
+            return property;
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using Logs;
+using Xunit;
+
+public class LoggingTests
+{
+    public class TestModule : LogModuleConfig<TestModule>
+    {
+        public bool On = true;
+
+        public override bool Enabled
+        {
+            get { return On; }
+        }
+    }
+
+    [Fact]
+    public void ModuleMessagesReachTheSinksAsTheConfigAllows()
+    {
+        var events = new List<LogEvent>();
+        var logged = new List<string>();
+        LogEventHandler handler = (ref LogEvent e) => events.Add(e);
+        System.Action<string, UnityEngine.LogType> console = (text, type) => logged.Add(type + " " + text);
+        Logger.OnLogEvent += handler;
+        UnityEngine.Debug.Logged += console;
+        var config = LogModuleConfig<TestModule>.Instance;
+        try
+        {
+            LogModule<TestModule>.e("failed {0}", 42);
+            LogModule<TestModule>.i("started");
+            config.LogLevels = LogLevel.Error;
+            LogModule<TestModule>.i("hidden");
+            config.On = false;
+            LogModule<TestModule>.e("hidden too");
+        }
+        finally
+        {
+            Logger.OnLogEvent -= handler;
+            UnityEngine.Debug.Logged -= console;
+            config.On = true;
+            config.LogLevels = (LogLevel)~0;
+        }
+
+        Assert.Equal(2, events.Count);
+        Assert.Equal(LogLevel.Error, events[0].logLevel);
+        Assert.Equal("failed 42", events[0].message);
+        Assert.Contains("ModuleMessagesReachTheSinks", events[0].stackTrace);
+        Assert.Equal(LogLevel.Info, events[1].logLevel);
+        Assert.Equal("started", events[1].message);
+        Assert.Equal(string.Empty, events[1].stackTrace);
+        Assert.Equal(new[] { "Error [TestModule] failed 42", "Log [TestModule] started" }, logged);
+    }
+}
