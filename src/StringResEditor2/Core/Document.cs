@@ -233,6 +233,7 @@ namespace StringResEditor2.Core
                 {
                     Directory.CreateDirectory(newImagesPath);
                 }
+                lang.Name = newName;
 
                 this.Languages = new Collection<StringResEditor2.Core.Language>(this.Languages?.ToArray().OrderBy(l => l.Name)?.ToList());
             }
@@ -338,7 +339,7 @@ namespace StringResEditor2.Core
             }
             HashSet<int> stock = new HashSet<int>();
             ConstructIdSet(Root, stock);
-            return (stock.Max() < id || reservedIds < id);
+            return (stock.Max() < id && reservedIds < id);
         }
 
         public StringResEditor2.Core.Group FindGroupByDN(string dn)
@@ -368,6 +369,7 @@ namespace StringResEditor2.Core
                     {
                         break;
                     }
+                    result = r;
                     rootSkipped = false;
                 }
                 else
@@ -652,6 +654,7 @@ namespace StringResEditor2.Core
 
         public bool LoadDocumentFromLegacyFormat(string fileName)
         {
+            AccessAndTools.Doc = this;
             XmlTextReader reader = new XmlTextReader(fileName);
             reader.XmlResolver = null;
             XmlDocument doc = new XmlDocument();
@@ -882,7 +885,7 @@ namespace StringResEditor2.Core
         {
             if (add)
             {
-                what.Images.Add(lang, string.Empty);
+                what.Images[lang] = string.Empty;
             }
             else
             {

@@ -389,7 +389,7 @@ namespace StringResEditor2.Core.PluginsSupport
 			}
 			// The languages are copied into a new collection, since the loops below change
 			// doc.Languages in place.
-			var oldLanguages = new System.Collections.ObjectModel.Collection<Language>(doc.Languages);
+			var oldLanguages = new System.Collections.ObjectModel.Collection<Language>(doc.Languages.ToList());
 			var oldAuxFields = doc.AuxFields;
 			doc.AuxFields = new System.Collections.ObjectModel.Collection<Document.AuxFieldInfo>();
 			try
