@@ -59,7 +59,7 @@ public class FogOfWarHiddenByWallArea : MonoBehaviour
                 {
                     int coordinate = FogOfWar.GetLinearCoordinate(new Vector3(x, 0.0f, z));
                     // Indices outside the prop map are skipped rather than yielded.
-                    if (coordinate <= 0 || coordinate >= FogOfWar.HiddenByPropMapData.Length)
+                    if (coordinate < 0 || coordinate >= FogOfWar.HiddenByPropMapData.Length)
                     {
                         continue;
                     }
