@@ -26,4 +26,17 @@ public static class Host
         Application.persistentDataPath = persistent.Path;
         Application.isEditor = true;
     }
+
+    /// <summary>A new session over a copy of the shipped assets, which the test may change.</summary>
+    public static void NewSessionOnCopy(TempFolder folder)
+    {
+        NewSession(folder);
+        Application.dataPath = Path.Combine(folder.Path, "Assets");
+        foreach (var file in Directory.GetFiles(Assets, "*", SearchOption.AllDirectories))
+        {
+            var copy = Application.dataPath + file.Substring(Assets.Length);
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy);
+        }
+    }
 }

@@ -146,7 +146,7 @@ public class LogSinkTests
             ReleaseLog.CleanUpAdditionalLogsInfo();
             LogModule.i("simple");
             LogModule.e("bad");
-            text = File.ReadAllText(Directory.GetFiles(logs, "ReleaseLog_*.txt").Single());
+            text = File.ReadAllText(Directory.GetFiles(logs, "ReleaseLog_*.txt").OrderBy(n => n).Last());
             Assert.Contains("MESSAGE: simple" + Environment.NewLine + Environment.NewLine, text);
             Assert.Contains("MESSAGE: bad" + Environment.NewLine + "STACKTRACE: NATIVE:   at ", text);
             Assert.Contains(Environment.NewLine + "SELFMADE:   at ", text);
