@@ -103,6 +103,8 @@ namespace UnityEngine
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
             for (var type = objectType; type != null && type != typeof(object); type = type.BaseType)
             {
+                if (type == typeof(Object))
+                    members.Add(type.GetProperty("name"));
                 foreach (var field in type.GetFields(flags))
                 {
                     if (field.IsPublic || field.IsDefined(typeof(SerializeField), true))

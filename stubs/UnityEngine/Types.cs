@@ -84,3 +84,50 @@ namespace UnityEngine
         }
     }
 }
+
+namespace UnityEngine
+{
+    public enum TextureFormat
+    {
+        RGBA32 = 4
+    }
+
+    /// <summary>A texture held in memory as raw pixel data, rows bottom first.</summary>
+    public class Texture2D : Object
+    {
+        byte[] data;
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
+        {
+            this.width = width;
+            this.height = height;
+        }
+
+        public int width { get; private set; }
+
+        public int height { get; private set; }
+
+        public void LoadRawTextureData(byte[] data)
+        {
+            this.data = (byte[])data.Clone();
+        }
+
+        public void Apply()
+        {
+        }
+
+        /// <summary>The raw pixel data, as the renderer would upload it.</summary>
+        public byte[] GetRawTextureData()
+        {
+            return data;
+        }
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    /// <summary>The engine's scene loading; this stand-in has one scene, built by the host.</summary>
+    public static class SceneManager
+    {
+    }
+}
