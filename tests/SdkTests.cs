@@ -23,7 +23,7 @@ public class SdkTests
     static readonly string AppIdFile = Path.Combine(Environment.CurrentDirectory, "steam_appid.txt");
 
     /// <summary>Starts the SDK as the game's bootstrap does, with the shipped settings naming another platform.</summary>
-    static SDK.SDK Start(TempFolder folder, string sdkName)
+    internal static SDK.SDK Start(TempFolder folder, string sdkName)
     {
         var settings = File.ReadAllText(Path.Combine(Host.Assets, "Resources", "SDKSettings.json")).Replace("\"Steam:480\"", "\"" + sdkName + "\"");
         Directory.CreateDirectory(Path.Combine(folder.Path, "Resources"));
@@ -48,7 +48,7 @@ public class SdkTests
         }
     }
 
-    static List<string> Logged(Action action)
+    internal static List<string> Logged(Action action)
     {
         var lines = new List<string>();
         Action<string, LogType> add = (text, type) => lines.Add(text);
