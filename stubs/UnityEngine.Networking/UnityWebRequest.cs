@@ -18,6 +18,8 @@ namespace UnityEngine.Networking
         {
             this.data = data;
         }
+
+        public string contentType { get; set; }
     }
 
     public class DownloadHandlerBuffer

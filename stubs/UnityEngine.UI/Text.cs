@@ -3,7 +3,7 @@ namespace UnityEngine.UI
 {
     public class Text : MonoBehaviour
     {
-        public string text { get; set; }
+        public string text { get; set; } = string.Empty;
 
         public Color color { get; set; } = Color.white;
 
