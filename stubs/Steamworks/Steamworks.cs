@@ -26,6 +26,7 @@ namespace Steamworks
     {
         public uint m_AppId;
         public AppId_t(uint value) { m_AppId = value; }
+        public override string ToString() { return m_AppId.ToString(); }
     }
 
     public struct HAuthTicket
