@@ -63,7 +63,9 @@ namespace Example
                 var manager = UnityEngine.Object.FindObjectOfType<ValdeTroManager>();
                 Console.WriteLine("ValdeTro status: {0}", manager.ApiStatus.text.Replace("\n", " | "));
                 Console.WriteLine("ValdeTro balance: {0}", manager.BalanceText.text.Replace("\n", " "));
-                Console.WriteLine("release log: {0}", string.Join(", ", Directory.GetFiles(Path.Combine(Application.persistentDataPath, "Logs"))));
+                var releaseLog = Directory.GetFiles(Path.Combine(Application.persistentDataPath, "Logs"), "ReleaseLog_*.txt").Single();
+                var written = File.ReadAllLines(releaseLog).Count(line => line.StartsWith("MESSAGE: "));
+                Console.WriteLine("release log: {0} messages written to {1}", written, Path.GetFileName(releaseLog));
                 Console.WriteLine("log input received {0} forms, e.g.:", logInput.Received.Count);
                 foreach (var form in logInput.Received.Take(3))
                     Console.WriteLine("  {0}: {1}", form["LEVEL"], form["Message"]);
