@@ -26,21 +26,6 @@ namespace Configs
 
 public class GameComponentTests
 {
-    static List<string> Capture(Action action)
-    {
-        var lines = new List<string>();
-        Action<string, LogType> add = (text, type) => lines.Add(type + " " + text);
-        UnityEngine.Debug.Logged += add;
-        try
-        {
-            action();
-        }
-        finally
-        {
-            UnityEngine.Debug.Logged -= add;
-        }
-        return lines;
-    }
 
     [Fact]
     public void FogAreasCoverTheirCellsAndDrawTheirBox()
@@ -136,7 +121,7 @@ public class GameComponentTests
             Assert.Null(dictionary.Get("missing"));
 
             VersionSettings wrong = null;
-            var lines = Capture(() => wrong = dictionary.Get<VersionSettings>("b2a4e8f0-5c3d-4f6a-8e1b-7d9c0a2b3f02"));
+            var lines = Host.Logged(() => wrong = dictionary.Get<VersionSettings>("b2a4e8f0-5c3d-4f6a-8e1b-7d9c0a2b3f02"));
             Assert.Null(wrong);
             Assert.Equal("Error [Global] Failed to find object by guid b2a4e8f0-5c3d-4f6a-8e1b-7d9c0a2b3f02 and type Balance.VersionSettings", lines.Single());
         }
@@ -146,7 +131,7 @@ public class GameComponentTests
     public void RevisionsAreUnavailableWithoutCmdAndMarkersAreCut()
     {
         var revision = ScriptableObject.CreateInstance<RevisionVersion>();
-        var lines = Capture(revision.UpdateRevision);
+        var lines = Host.Logged(revision.UpdateRevision);
         Assert.Equal("unavailable", revision.SvnRevision);
         Assert.Equal("unavailable", revision.GitRevision);
         Assert.Equal(2, lines.Count);
@@ -208,7 +193,7 @@ public class GameComponentTests
         using (var folder = new TempFolder())
         {
             Host.NewSession(folder);
-            var lines = Capture(() =>
+            var lines = Host.Logged(() =>
             {
                 ConsoleProDebug.LogToFilter("spawned", "AI");
                 ConsoleProDebug.Watch("hp", "10");

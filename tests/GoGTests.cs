@@ -140,16 +140,6 @@ public class GoGTests
         }
     }
 
-    class Receiver : IInviteReciever
-    {
-        public readonly List<string> Invites = new List<string>();
-
-        public void RecieveInvite(string friendId, string sessionId, bool forceAccept)
-        {
-            Invites.Add(friendId + "|" + sessionId + "|" + forceAccept);
-        }
-    }
-
     [Fact]
     public void InvitationsGoToNumericIdsAndComeToTheReceivers()
     {
@@ -167,7 +157,7 @@ public class GoGTests
             Assert.Equal(new[] { "5:room 1" }, GalaxyClient.SentInvitations);
             Assert.Equal(new[] { "9" }, GalaxyClient.SentFriendInvitations);
 
-            var receiver = new Receiver();
+            var receiver = new SdkTests.Receiver();
             SDK.SDK.Subscribe(receiver);
             GalaxyClient.ReceiveInvitation(5, "room 2");
             Engine.RunFrame();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
@@ -25,6 +26,23 @@ public static class Host
         Application.dataPath = Assets;
         Application.persistentDataPath = persistent.Path;
         Application.isEditor = true;
+    }
+
+    /// <summary>What the action wrote to the console, each line as "Type text".</summary>
+    public static List<string> Logged(Action action)
+    {
+        var lines = new List<string>();
+        Action<string, LogType> add = (text, type) => lines.Add(type + " " + text);
+        UnityEngine.Debug.Logged += add;
+        try
+        {
+            action();
+        }
+        finally
+        {
+            UnityEngine.Debug.Logged -= add;
+        }
+        return lines;
     }
 
     /// <summary>A new session over a copy of the shipped assets, which the test may change.</summary>

@@ -21,12 +21,12 @@ public class KartridgeTests
     {
         using (var folder = new TempFolder())
         {
-            var lines = SdkTests.Logged(() => Assert.Equal("TempSDK", Start(folder, false).PlatfromName()));
-            Assert.Contains("[KartridgeSDK] Kartridge not started. Request lauch Kartridge", lines);
+            var lines = Host.Logged(() => Assert.Equal("TempSDK", Start(folder, false).PlatfromName()));
+            Assert.Contains("Error [KartridgeSDK] Kartridge not started. Request lauch Kartridge", lines);
             Assert.True(Engine.QuitRequested);
 
-            lines = SdkTests.Logged(() => Assert.Equal("TempSDK", Start(folder, true, initializeFails: true).PlatfromName()));
-            Assert.Contains("[KartridgeSDK] Could not initialize Kartridge API", lines);
+            lines = Host.Logged(() => Assert.Equal("TempSDK", Start(folder, true, initializeFails: true).PlatfromName()));
+            Assert.Contains("Error [KartridgeSDK] Could not initialize Kartridge API", lines);
             Assert.False(Engine.QuitRequested);
         }
     }
@@ -51,7 +51,7 @@ public class KartridgeTests
             Assert.Null(sdk.FriendInfo("Kartridge7"));
 
             var second = new KartridgeSDK.Creator().GetSDK();
-            Assert.Contains("[KartridgeSDK] Already initialized", SdkTests.Logged(() => Assert.False(second.Init(sdk))));
+            Assert.Contains("Error [KartridgeSDK] Already initialized", Host.Logged(() => Assert.False(second.Init(sdk))));
 
             Object.Destroy(sdk.gameObject);
             Assert.False(KartridgeBindings.KongregateAPI_IsReady());

@@ -28,21 +28,6 @@ public class LocalizationTests
             ",\"AvailableLanguges\":[\"ENG\",\"KO\"],\"Sre2FilePath\":\"Localization/Strings.sre2\"}";
     }
 
-    static List<string> Errors(Action action)
-    {
-        var lines = new List<string>();
-        Action<string, LogType> add = (text, type) => { if (type == LogType.Error) lines.Add(text); };
-        UnityEngine.Debug.Logged += add;
-        try
-        {
-            action();
-        }
-        finally
-        {
-            UnityEngine.Debug.Logged -= add;
-        }
-        return lines;
-    }
 
     [Fact]
     public void TextsAreFoundByKeyAndMissingKeysAreListed()
@@ -90,7 +75,7 @@ public class LocalizationTests
             Start(folder, Settings("KO", false));
             Assert.Equal(LanguageCode.KO, Localization.Language.CurrentLanguage());
             PlayerPrefs.SetString("Localization_LastLanguage", "ZH_CN");
-            Assert.Contains("[Language] Please check support for this language: ZH_CN", Errors(() => Start(folder)));
+            Assert.Contains("Error [Language] Please check support for this language: ZH_CN", Host.Logged(() => Start(folder)));
             Assert.Equal(LanguageCode.ENG, Localization.Language.CurrentLanguage());
         }
     }
@@ -118,8 +103,8 @@ public class LocalizationTests
             Assert.Equal("아니요", LC.T("No_Button_Text"));
             Assert.Equal("ko-KR", Localization.Language.CurrentCultureInfo.Name);
 
-            var errors = Errors(() => Assert.False(Localization.Language.SwitchLanguage("xx")));
-            Assert.Equal(new[] { "[Language] Could not switch from language KO to -1", "[Language] Please verify that you have the file: /Languages/Texts/-1" }, errors);
+            var errors = Host.Logged(() => Assert.False(Localization.Language.SwitchLanguage("xx")));
+            Assert.Equal(new[] { "Error [Language] Could not switch from language KO to -1", "Error [Language] Please verify that you have the file: /Languages/Texts/-1" }, errors);
             Assert.False(Localization.Language.SwitchLanguage(LanguageCode.ZH_CN));
             Assert.Equal(LanguageCode.KO, Localization.Language.CurrentLanguage());
         }
@@ -140,7 +125,7 @@ public class LocalizationTests
             Localization.Language.GetStringsDelegate = remote;
             try
             {
-                Assert.Contains("[Global] broken row", Errors(() => Localization.Language.SwitchLanguage(LanguageCode.ENG)));
+                Assert.Contains("Error [Global] broken row", Host.Logged(() => Localization.Language.SwitchLanguage(LanguageCode.ENG)));
             }
             finally
             {
@@ -183,8 +168,8 @@ public class LocalizationTests
 
             var inspector = new SREInspector { Key = "Quit_Button_Text" };
             typeof(SREInspector).GetField("Text", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(inspector, "Quit");
-            var errors = Errors(() => typeof(SREInspector).GetMethod("AddToSre", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(inspector, null));
-            Assert.Equal(new[] { "[Global] Group with name FromUnityEditor not found. Use root" }, errors);
+            var errors = Host.Logged(() => typeof(SREInspector).GetMethod("AddToSre", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(inspector, null));
+            Assert.Equal(new[] { "Error [Global] Group with name FromUnityEditor not found. Use root" }, errors);
             Assert.Equal(5, inspector.Id);
             Assert.True(inspector.HasText);
 

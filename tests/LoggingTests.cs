@@ -18,25 +18,25 @@ public class LoggingTests
     public void ModuleMessagesReachTheSinksAsTheConfigAllows()
     {
         var events = new List<LogEvent>();
-        var logged = new List<string>();
         LogEventHandler handler = (ref LogEvent e) => events.Add(e);
-        System.Action<string, UnityEngine.LogType> console = (text, type) => logged.Add(type + " " + text);
         Logger.OnLogEvent += handler;
-        UnityEngine.Debug.Logged += console;
         var config = LogModuleConfig<TestModule>.Instance;
+        List<string> logged;
         try
         {
-            LogModule<TestModule>.e("failed {0}", 42);
-            LogModule<TestModule>.i("started");
-            config.LogLevels = LogLevel.Error;
-            LogModule<TestModule>.i("hidden");
-            config.On = false;
-            LogModule<TestModule>.e("hidden too");
+            logged = Host.Logged(() =>
+            {
+                LogModule<TestModule>.e("failed {0}", 42);
+                LogModule<TestModule>.i("started");
+                config.LogLevels = LogLevel.Error;
+                LogModule<TestModule>.i("hidden");
+                config.On = false;
+                LogModule<TestModule>.e("hidden too");
+            });
         }
         finally
         {
             Logger.OnLogEvent -= handler;
-            UnityEngine.Debug.Logged -= console;
             config.On = true;
             config.LogLevels = (LogLevel)~0;
         }

@@ -10,7 +10,7 @@ using Xunit;
 
 public class SdkTests
 {
-    class Receiver : IInviteReciever
+    internal class Receiver : IInviteReciever
     {
         public readonly List<string> Invites = new List<string>();
 
@@ -48,21 +48,6 @@ public class SdkTests
         }
     }
 
-    internal static List<string> Logged(Action action)
-    {
-        var lines = new List<string>();
-        Action<string, LogType> add = (text, type) => lines.Add(text);
-        UnityEngine.Debug.Logged += add;
-        try
-        {
-            action();
-        }
-        finally
-        {
-            UnityEngine.Debug.Logged -= add;
-        }
-        return lines;
-    }
 
     static Achievement Achievement(SDK.SDK sdk, string name)
     {
@@ -88,7 +73,7 @@ public class SdkTests
             Engine.Reset();
             File.Delete(Path.Combine(folder.Path, "Resources", "SDKSettings.json"));
             SDK.SDK missing = null;
-            Assert.Contains("[SDK] SDKSettings not found in Resource folder", Logged(() => missing = SDK.SDK.GetOrCreate()));
+            Assert.Contains("Error [SDK] SDKSettings not found in Resource folder", Host.Logged(() => missing = SDK.SDK.GetOrCreate()));
             Assert.Null(missing);
         }
     }
@@ -122,9 +107,9 @@ public class SdkTests
             Assert.Equal(new[] { "7|session|False" }, receiver.Invites);
 
             sdk.SetStat("Wins", 2);
-            var lines = Logged(SDK.SDK.LogStatsMenu);
-            Assert.Contains("[SDK] Wins 2\nKills 0\n", lines);
-            Assert.Contains("[SDK] Achievelents\nFirstWin True\nVeteran False\n", lines);
+            var lines = Host.Logged(SDK.SDK.LogStatsMenu);
+            Assert.Contains("Error [SDK] Wins 2\nKills 0\n", lines);
+            Assert.Contains("Error [SDK] Achievelents\nFirstWin True\nVeteran False\n", lines);
         }
     }
 
@@ -139,13 +124,13 @@ public class SdkTests
             var veteran = Achievement(sdk, "Veteran");
             Assert.False(sdk.GetAchievement(firstWin));
 
-            var lines = Logged(() =>
+            var lines = Host.Logged(() =>
             {
                 sdk.SetStat("Wins", 1);
                 sdk.SetStat("Wins", 10);
                 sdk.SetStat("Kills", 99);
             });
-            Assert.Single(lines, "[SDK] Achieved FirstWin!");
+            Assert.Single(lines, "Log [SDK] Achieved FirstWin!");
             Assert.True(sdk.GetAchievement(firstWin));
             Assert.False(sdk.GetAchievement(veteran));
             sdk.SetStat("Kills", 100);

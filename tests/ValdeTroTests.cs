@@ -86,7 +86,7 @@ public class ValdeTroTests
                 var manager = Scene(folder, ClosedPortUrl());
                 ValdeTroApi.ClientRunning = false;
                 ValdeTroApi.IsInited = true;
-                var tries = SdkTests.Logged(() =>
+                var tries = Host.Logged(() =>
                 {
                     for (int i = 0; i < 20; i++)
                         Engine.RunFrame(1f);
@@ -225,7 +225,7 @@ public class ValdeTroTests
                 Assert.Equal("ValdeTroPlayer", sdk.FriendInfo("ValdeTro7001").name);
 
                 var second = new ValdeTroSDK.Creator().GetSDK();
-                Assert.Contains("[ValdeTroSDK] Already initialized", SdkTests.Logged(() => Assert.False(second.Init(sdk))));
+                Assert.Contains("Error [ValdeTroSDK] Already initialized", Host.Logged(() => Assert.False(second.Init(sdk))));
             }
             finally
             {
