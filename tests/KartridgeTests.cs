@@ -32,7 +32,7 @@ public class KartridgeTests
     }
 
     [Fact]
-    public void AuthCompletesAfterTheUserEventAndDestroyShutsDown()
+    public void AuthCompletesAfterTheUserEvent()
     {
         using (var folder = new TempFolder())
         {
@@ -52,7 +52,16 @@ public class KartridgeTests
 
             var second = new KartridgeSDK.Creator().GetSDK();
             Assert.Contains("Error [KartridgeSDK] Already initialized", Host.Logged(() => Assert.False(second.Init(sdk))));
+        }
+    }
 
+    [Fact]
+    public void DestroyShutsTheApiDown()
+    {
+        using (var folder = new TempFolder())
+        {
+            var sdk = Start(folder, true);
+            Assert.True(KartridgeBindings.KongregateAPI_IsReady());
             Object.Destroy(sdk.gameObject);
             Assert.False(KartridgeBindings.KongregateAPI_IsReady());
         }
