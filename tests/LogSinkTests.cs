@@ -170,7 +170,7 @@ public class LogSinkTests
             try
             {
                 new GameObject("Release only").AddComponent<LogglyLogs>("{\"EnableInRelease\":true,\"LogLogs\":true,\"LogWarnings\":true,\"Token\":\"t1\"}");
-                var sink = new GameObject("Loggly").AddComponent<LogglyLogs>("{\"EnableInDebug\":true,\"LogLogs\":true,\"Token\":\"t2\"}");
+                var sink = new GameObject("Loggly").AddComponent<LogglyLogs>("{\"EnableInDebug\":true,\"LogLogs\":true,\"LogExceptions\":true,\"Token\":\"t2\"}");
                 LogModule.e("an error goes out as a warning");
                 LogModule.i("hello {0}", "log");
                 Assert.True(Engine.RunUntil(() => server.Received.Count > 0));
@@ -188,10 +188,18 @@ public class LogSinkTests
                 Assert.Equal("test", form["Scene"]);
                 Assert.False(form.ContainsKey("Memory"));
 
+                var raise = (LogEventHandler)typeof(Logger).GetField("OnLogEvent", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                var critical = new LogEvent { logLevel = LogLevel.Critical, message = "crash", stackTrace = "at Game" };
+                raise(ref critical);
+                Assert.True(Engine.RunUntil(() => server.Received.Count == 2));
+                Assert.Equal("Exception", server.Received[1]["LEVEL"]);
+                Assert.Equal("at Game", server.Received[1]["Stack_Trace"]);
+                Assert.StartsWith("total: ", server.Received[1]["Memory"]);
+
                 sink.enabled = false;
                 LogModule.i("unhooked");
                 Engine.RunUntil(() => false, 20);
-                Assert.Single(server.Received);
+                Assert.Equal(2, server.Received.Count);
             }
             finally
             {
