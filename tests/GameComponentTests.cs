@@ -50,14 +50,14 @@ public class GameComponentTests
             Assert.Equal(1f, new GameObject("Walls").AddComponent<FogOfWarHiddenByWallArea>().Value);
 
             Gizmos.Drawn.Clear();
-            Gizmos.color = Color.green;
+            Gizmos.color = new Color(0, 1, 0);
             UnityEngine.Object.Destroy(edge);
             Engine.DrawGizmos();
             var box = Gizmos.Drawn.Single(d => d.Value[1].x == 4);
             Assert.Equal(Color.red, box.Key);
             Assert.Equal(new Vector3(1.5f, 0, -0.5f), box.Value[0]);
             Assert.Equal(new Vector3(4, 0.2f, 2), box.Value[1]);
-            Assert.Equal(Color.green, Gizmos.color);
+            Assert.Equal(new Color(0, 1, 0), Gizmos.color);
         }
     }
 

@@ -139,8 +139,6 @@ namespace Steamworks
             pending.Enqueue(new GameConnectedFriendChatMsg_t { m_steamIDUser = new CSteamID(friendId), m_iMessageID = messages.Count - 1 });
         }
 
-        public static IList<uint> ActiveTickets { get { return tickets; } }
-
         /// <summary>Forgets everything, as a new machine would.</summary>
         public static void Reset()
         {

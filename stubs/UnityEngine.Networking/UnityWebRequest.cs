@@ -57,9 +57,6 @@ namespace UnityEngine.Networking
         public UploadHandlerRaw uploadHandler { get; set; }
         public DownloadHandlerBuffer downloadHandler { get; set; }
         public bool isNetworkError { get; private set; }
-        public bool isDone { get; private set; }
-        public long responseCode { get; private set; }
-        public string error { get; private set; }
 
         public void SetRequestHeader(string name, string value)
         {
@@ -98,24 +95,20 @@ namespace UnityEngine.Networking
                 catch (WebException ex) when (ex.Response != null)
                 {
                     response = (HttpWebResponse)ex.Response;
-                    error = "HTTP/1.1 " + (int)response.StatusCode;
                 }
                 using (response)
                 using (var stream = response.GetResponseStream())
                 using (var buffer = new MemoryStream())
                 {
-                    responseCode = (long)response.StatusCode;
                     stream.CopyTo(buffer);
                     if (downloadHandler != null)
                         downloadHandler.data = buffer.ToArray();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 isNetworkError = true;
-                error = ex.Message;
             }
-            isDone = true;
         }
     }
 }
@@ -151,12 +144,11 @@ namespace UnityEngine
 
     public class WWW : CustomYieldInstruction
     {
-        readonly UnityWebRequest request;
         readonly UnityWebRequestAsyncOperation operation;
 
         public WWW(string url, WWWForm form)
         {
-            request = new UnityWebRequest(url, "POST")
+            var request = new UnityWebRequest(url, "POST")
             {
                 uploadHandler = new UploadHandlerRaw(form.data),
                 downloadHandler = new DownloadHandlerBuffer()
@@ -168,21 +160,6 @@ namespace UnityEngine
         public override bool keepWaiting
         {
             get { return !operation.isDone; }
-        }
-
-        public bool isDone
-        {
-            get { return operation.isDone; }
-        }
-
-        public string error
-        {
-            get { return request.error; }
-        }
-
-        public string text
-        {
-            get { return request.downloadHandler.text; }
         }
     }
 }

@@ -182,11 +182,6 @@ namespace UnityEngine
         {
             return max <= min ? min : random.Next(min, max);
         }
-
-        public static float Range(float min, float max)
-        {
-            return min + (float)random.NextDouble() * (max - min);
-        }
     }
 
     /// <summary>Player preferences kept in a JSON file under Application.persistentDataPath.</summary>
@@ -221,10 +216,8 @@ namespace UnityEngine
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static string GetString(string key, string defaultValue = "") { object v; return Values.TryGetValue(key, out v) ? Convert.ToString(v) : defaultValue; }
         public static int GetInt(string key, int defaultValue = 0) { object v; return Values.TryGetValue(key, out v) ? Convert.ToInt32(v) : defaultValue; }
-        public static float GetFloat(string key, float defaultValue = 0) { object v; return Values.TryGetValue(key, out v) ? Convert.ToSingle(v) : defaultValue; }
         public static void SetString(string key, string value) { Values[key] = value; Save(); }
         public static void SetInt(string key, int value) { Values[key] = value; Save(); }
-        public static void SetFloat(string key, float value) { Values[key] = value; Save(); }
         public static void DeleteKey(string key) { Values.Remove(key); Save(); }
         public static void DeleteAll() { Values.Clear(); Save(); }
 
