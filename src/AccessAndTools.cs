@@ -32,5 +32,5 @@ public static class AccessAndTools
     public static int VoicedFontColor = 0;
     public static bool UseVoicedInteriorColor = false;
     public static int VoicedInteriorColor = 0;
-    public static string[] Numbers = new[] { "First", "Second", "Third", "Firth", "Fifth", "Sixth", "Seventh", "Eighth", "Ninth", "Tenth" };
+    public static string[] Numbers = new[] { "First", "Second", "Third", "Fourth", "Fifth", "Sixth", "Seventh", "Eighth", "Ninth", "Tenth" };
 }

@@ -30,6 +30,9 @@ public class DocumentTests
             Assert.Equal(new[] { "de", "en", "ko" }, doc.LanguagesNames);
             Assert.Equal(new[] { "ko", "en" }, doc.EditLangs.Select(l => l.Name));
             Assert.Equal("Welcome to SRE2", doc.Root.Items.Single().Alias);
+            var reopened = new Document();
+            reopened.LoadDocument(doc.ProjectFileName);
+            Assert.Equal(new[] { "en", "ko" }, reopened.EditLangs.Select(l => l.Name));
 
             var ex = Assert.Throws<Exception>(() => NewDocument(folder, "en"));
             Assert.Contains("already exist", ex.Message);
@@ -117,6 +120,11 @@ public class DocumentTests
             copy.LoadDocument(file);
             Assert.Equal("plugin state", copy.PluginData);
             Assert.Equal(before, copy.GetCurrentXml().OuterXml);
+
+            var changes = new List<string>();
+            copy.FindItemByID(5).PropertyChanged += (sender, e) => changes.Add(e.PropertyName);
+            copy.FindItemByID(1).First = "Hi";
+            Assert.Contains("First", changes);
 
             var other = folder.File("other.sre2", "<?xml version=\"1.0\"?><stringreseditdata projectname=\"x\" />");
             Assert.Equal("Unknown format or corruped data", Assert.Throws<Exception>(() => new Document().LoadDocument(other)).Message);
@@ -251,6 +259,7 @@ public class DocumentTests
             item.VoiceSecond = true;
             Assert.True(item.Voice["ko"]);
             Assert.Equal("Third lang not set", item.Third);
+            Assert.Equal("Fourth lang not set", item.Fourth);
             item.Third = "ignored";
             Assert.False(item.ProofreadThird);
             Assert.DoesNotContain("ignored", item.Value.Values);
@@ -371,12 +380,16 @@ public class DocumentTests
 
             back.Languages = new List<string> { "en", "fr" };
             itemProxy.Texts.Add(new TextXmlProxy { Language = "fr", Text = "Jouer" });
+            itemProxy.Link = 1;
             back.ToDocument(doc);
             Assert.Equal(new[] { "en", "fr" }, doc.LanguagesNames);
             var menu = doc.FindGroupByDN("Proj//Menu");
             Assert.Equal("Jouer", menu.Items.Single().Value["fr"]);
+            Assert.Equal(1, menu.Items.Single().Link);
             Assert.Equal("Play", doc.FindItemByID(item.Id).Value["en"]);
             Assert.Equal("n", doc.FindItemByID(item.Id).Aux["note"]);
+            Assert.Equal(new[] { "en" }, doc.EditLangs.Select(l => l.Name));
+            Assert.Equal("Second lang not set", menu.Items.Single().Second);
 
             var auxFields = doc.AuxFields;
             back.Languages = new List<string> { "en", "ko" };

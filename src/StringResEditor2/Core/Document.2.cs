@@ -1460,9 +1460,9 @@ namespace  StringResEditor2.Core
         }
 
         /// <summary>
-        /// The private fields are written directly during load, so no change notifications fire and
-        /// no link handler is hooked. ValidateLink must run after every item is loaded so that
-        /// links can resolve.
+        /// The private fields are written directly during load, so no change notifications fire.
+        /// ValidateLink must run after every item is loaded so that links can resolve and the link
+        /// handler is hooked.
         /// </summary>
         public void Load(XmlNode from)
         {
@@ -1525,9 +1525,8 @@ namespace  StringResEditor2.Core
         }
 
         /// <summary>
-        /// Clears links whose target does not exist and refreshes the bindings. It does not hook
-        /// LinkedItemPropertyChanged, so the text of a loaded link only refreshes after Link is
-        /// assigned again.
+        /// Clears links whose target does not exist, hooks LinkedItemPropertyChanged to the target
+        /// as the Link setter does, and refreshes the bindings.
         /// </summary>
         public void ValidateLink()
         {
@@ -1542,6 +1541,10 @@ namespace  StringResEditor2.Core
             if (item == null)
             {
                 link = 0;
+            }
+            else
+            {
+                item.PropertyChanged += LinkedItemPropertyChanged;
             }
 
             NotifyPropertyChanged("Link");

@@ -325,9 +325,9 @@ namespace StringResEditor2.Core
             doc.Root.Name = docname;
             doc.Root.InsertDefaultItem().Alias = "Welcome to SRE2";
             doc.Formatting.ExportFormatting = formatting;
-            doc.SaveDocument();
             doc.GetLanguageByName(firstLang).UsingLang = true;
             doc.GetLanguageByName(secondLang).UsingLang = true;
+            doc.SaveDocument();
             return doc;
         }
 

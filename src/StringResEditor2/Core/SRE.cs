@@ -408,6 +408,7 @@ namespace StringResEditor2.Core.PluginsSupport
 				{
 					if (!documentProxy.Languages.Contains(doc.Languages[i].Name))
 					{
+						doc.EditLangs.Remove(doc.Languages[i]);
 						doc.Languages.RemoveAt(i);
 					}
 					else
@@ -435,6 +436,7 @@ namespace StringResEditor2.Core.PluginsSupport
 					}
 				}
 				documentProxy.Root.ToGroup(doc.Root);
+				documentProxy.Root.ToLinks(doc);
 
 				// Languages the plugin lists as changed get a new modification stamp; names that
 				// are not in the document are ignored.
@@ -517,7 +519,6 @@ namespace StringResEditor2.Core.PluginsSupport
 		public static Item ToItem(this Common.PluginsSupport.XmlProxies.ItemXmlProxy itemProxy, Item item)
 		{
 			item.Id = itemProxy.Id;
-			item.Link = itemProxy.Link;
 			if (itemProxy.Texts != null)
 			{
 				foreach (var text in itemProxy.Texts)
@@ -637,6 +638,29 @@ namespace StringResEditor2.Core.PluginsSupport
 				}
 			}
 			return group;
+		}
+
+		/// <summary>
+		/// Sets the links of the group's items once the whole tree is in the document, so that a
+		/// link to a string that comes later in the proxy resolves.
+		/// </summary>
+		private static void ToLinks(this Common.PluginsSupport.XmlProxies.GroupXmlProxy groupProxy, Document doc)
+		{
+			if (groupProxy.Data != null)
+			{
+				foreach (var node in groupProxy.Data)
+				{
+					if (node is Common.PluginsSupport.XmlProxies.GroupXmlProxy)
+					{
+						((Common.PluginsSupport.XmlProxies.GroupXmlProxy)node).ToLinks(doc);
+					}
+					else
+					{
+						var itemProxy = (Common.PluginsSupport.XmlProxies.ItemXmlProxy)node;
+						doc.FindItemByID(itemProxy.Id).Link = itemProxy.Link;
+					}
+				}
+			}
 		}
 	}
 }
