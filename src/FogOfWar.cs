@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -29,6 +30,21 @@ public class FogOfWar : MonoBehaviour
     {
         instance = this;
         HiddenByPropMapData = new float[width * height];
+    }
+
+    /// <summary>
+    /// Writes each area's value into its cells once every component has woken. Removing areas
+    /// go last, so they clear what walls and props wrote.
+    /// </summary>
+    private void Start()
+    {
+        foreach (FogOfWarHiddenByWallArea area in FindObjectsOfType(typeof(FogOfWarHiddenByWallArea)).OrderBy(a => ((FogOfWarHiddenByWallArea)a).Value == 0.0f))
+        {
+            foreach (int coordinate in area.Coordinates)
+            {
+                HiddenByPropMapData[coordinate] = area.Value;
+            }
+        }
     }
 
     /// <summary>

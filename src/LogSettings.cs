@@ -123,9 +123,9 @@ public class LogSettings : BaseScriptableObject
             }
 
             bool Enabled = (bool)module.BaseType.BaseType.GetMethod("get_Enabled").Invoke(instance, null);
-            // This stores the module's own LogLevels value unshifted, while the reader in
-            // LogModuleConfigFromLogSettings shifts the stored value right by one.
-            LogLevel LogLevels = (LogLevel)module.BaseType.BaseType.GetMethod("get_LogLevels").Invoke(instance, null);
+            // Stored shifted left by one bit, as the reader in LogModuleConfigFromLogSettings
+            // shifts the stored value right by one.
+            LogLevel LogLevels = (LogLevel)((int)module.BaseType.BaseType.GetMethod("get_LogLevels").Invoke(instance, null) << 1);
 
             LogConfig logConfig = new LogConfig(Name, Enabled, LogLevels);
             LogConfigs.Add(logConfig);

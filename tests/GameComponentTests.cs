@@ -62,6 +62,28 @@ public class GameComponentTests
     }
 
     [Fact]
+    public void FogMapTakesItsAreasValuesOnStart()
+    {
+        using (var folder = new TempFolder())
+        {
+            Host.NewSession(folder);
+            new GameObject("Fog").AddComponent<FogOfWar>("{\"width\":4,\"height\":3}");
+            var cleared = new GameObject("Cleared");
+            cleared.transform.position = new Vector3(1.5f, 0, 0.5f);
+            cleared.AddComponent<FogOfWarHiddenByWallArea>("{\"Remove\":true}");
+            var walls = new GameObject("Walls");
+            walls.transform.position = new Vector3(1.5f, 0, 0.5f);
+            walls.AddComponent<FogOfWarHiddenByWallArea>("{\"xMin\":-1,\"xMax\":1}");
+            var props = new GameObject("Props");
+            props.transform.position = new Vector3(3.5f, 0, 2.5f);
+            props.AddComponent<FogOfWarHiddenByWallArea>("{\"Props\":true}");
+
+            Engine.RunFrame();
+            Assert.Equal(new[] { 1, 0, 1, 0, 0, 0, 0, 0, 0, 0, 0, 0.5f }, FogOfWar.HiddenByPropMapData);
+        }
+    }
+
+    [Fact]
     public void TextFallsBackToTheUiLabelWhenTheFontLacksCharacters()
     {
         using (var folder = new TempFolder())

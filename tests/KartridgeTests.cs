@@ -49,6 +49,8 @@ public class KartridgeTests
             Assert.Equal("KartridgePlayer", sdk.NickName());
             Assert.Equal("KartridgePlayer", sdk.FriendInfo("Kartridge1001").name);
             Assert.Null(sdk.FriendInfo("Kartridge7"));
+            Assert.Equal("KartridgePlayer", sdk.FriendName("1001"));
+            Assert.Null(sdk.FriendName("7"));
 
             var second = new KartridgeSDK.Creator().GetSDK();
             Assert.Contains("Error [KartridgeSDK] Already initialized", Host.Logged(() => Assert.False(second.Init(sdk))));

@@ -74,6 +74,7 @@ public class LogSinkTests
             {
                 var settings = LogSettings.Settings;
                 var shipped = settings.LogConfigs.Select(l => l.Name).ToList();
+                Added.Instance.LogLevels = LogLevel.Error;
                 Press(settings, "UpdateLogConfigs");
                 Press(settings, "UpdateLogConfigs");
 
@@ -82,7 +83,7 @@ public class LogSinkTests
                 Assert.Equal(settings.LogConfigs.Count, settings.LogConfigs.Select(l => l.Name).Distinct().Count());
                 var entry = settings.LogConfigs.Single(l => l.Name == "Added");
                 Assert.True(entry.LogEnabled);
-                Assert.Equal((LogLevel)~0, entry.LogLevel);
+                Assert.Equal(LogLevel.Error, Added.Instance.LogLevels);
 
                 Press(settings, "DisableLogConfigs");
                 Assert.All(settings.LogConfigs, l => Assert.False(l.LogEnabled));

@@ -223,6 +223,8 @@ public class ValdeTroTests
                 Assert.Equal("ValdeTro7001", auth.Id);
                 Assert.Equal("ValdeTroPlayer", sdk.NickName());
                 Assert.Equal("ValdeTroPlayer", sdk.FriendInfo("ValdeTro7001").name);
+                Assert.Equal("ValdeTroPlayer", sdk.FriendName("7001"));
+                Assert.Null(sdk.FriendName("7"));
 
                 var second = new ValdeTroSDK.Creator().GetSDK();
                 Assert.Contains("Error [ValdeTroSDK] Already initialized", Host.Logged(() => Assert.False(second.Init(sdk))));

@@ -116,9 +116,7 @@ namespace SDK
         public string FriendName(ulong id)
         {
             string ID = this.ID();
-            // Compares a ulong to a string, so Equals is always false and this always returns
-            // null.
-            if (id.Equals(ID))
+            if ((Kartridge_ID_Prefix + id).Equals(ID))
                 return Nickname();
             return null;
         }

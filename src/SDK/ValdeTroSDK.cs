@@ -119,8 +119,7 @@ namespace SDK
         public string FriendName(ulong id)
         {
             string myid = ID();
-            // The ulong is compared with a string through object.Equals.
-            if (object.Equals(id, myid))
+            if (object.Equals(ValdeTro_ID_Prefix + id, myid))
                 return Nickname();
 
             return null;
