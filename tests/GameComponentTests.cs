@@ -162,6 +162,52 @@ public class GameComponentTests
         Assert.Equal(string.Empty, RevisionVersion.getBetween("Revision: 812", "Revision:", "Node Kind:"));
     }
 
+    static string Run(string dir, string file, string args)
+    {
+        var info = new System.Diagnostics.ProcessStartInfo(file, args) { WorkingDirectory = dir, RedirectStandardOutput = true, UseShellExecute = false };
+        using (var process = System.Diagnostics.Process.Start(info))
+        {
+            var output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            Assert.Equal(0, process.ExitCode);
+            return output;
+        }
+    }
+
+    [Fact]
+    public void RevisionsAreReadThroughTheCommandShell()
+    {
+        using (var folder = new TempFolder())
+        {
+            Run(folder.Path, "svnadmin", "create repo");
+            Run(folder.Path, "svn", "checkout file://" + folder.Path + "/repo wc");
+            var wc = Path.Combine(folder.Path, "wc");
+            File.WriteAllText(Path.Combine(wc, "a.txt"), "a");
+            Run(wc, "svn", "add a.txt");
+            Run(wc, "svn", "commit -m one");
+            Run(wc, "svn", "update");
+            Run(wc, "git", "init -q");
+            Run(wc, "git", "add a.txt");
+            Run(wc, "git", "-c user.name=t -c user.email=t@example.com commit -q -m one");
+
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(Path.GetDirectoryName(Host.Assets), "stubs") + Path.PathSeparator + path);
+            try
+            {
+                Application.dataPath = wc;
+                var revision = ScriptableObject.CreateInstance<RevisionVersion>();
+                revision.UpdateRevision();
+                Assert.Equal(System.Text.RegularExpressions.Regex.Match(Run(wc, "svn", "info"), @"Revision: (\d+)").Groups[1].Value, revision.SvnRevision);
+                Assert.Equal("1", revision.SvnRevision);
+                Assert.Equal(Run(wc, "git", "rev-parse --short HEAD"), revision.GitRevision);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+    }
+
     [Fact]
     public void ServerErrorsAreEmulatedOnlyInDebugBuildsWithTheAsset()
     {
