@@ -38,7 +38,8 @@ public class FogOfWar : MonoBehaviour
     /// </summary>
     private void Start()
     {
-        foreach (FogOfWarHiddenByWallArea area in FindObjectsOfType(typeof(FogOfWarHiddenByWallArea)).OrderBy(a => ((FogOfWarHiddenByWallArea)a).Value == 0.0f))
+        var areas = FindObjectsOfType(typeof(FogOfWarHiddenByWallArea)).Cast<FogOfWarHiddenByWallArea>();
+        foreach (var area in areas.OrderBy(a => a.Value == 0.0f))
         {
             foreach (int coordinate in area.Coordinates)
             {
