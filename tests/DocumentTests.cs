@@ -400,4 +400,59 @@ public class DocumentTests
             Assert.Same(auxFields, doc.AuxFields);
         }
     }
+
+    [Fact]
+    public void PluginsInThePluginsFolderImportAndExportTheirFormat()
+    {
+        var pluginsPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins");
+        Directory.CreateDirectory(pluginsPath);
+        File.Copy(typeof(DocumentTests).Assembly.Location, Path.Combine(pluginsPath, "TestPlugin.dll"), true);
+        try
+        {
+            using (var folder = new TempFolder())
+            {
+                var connector = typeof(Document).Assembly.GetType("StringResEditor2.Core.PluginsSupport.PluginConnector");
+                connector.GetMethod("Init").Invoke(null, null);
+                connector.GetMethod("Init").Invoke(null, null);
+                Assert.Contains(TestFormatPlugin.FormatsString, (string[])connector.GetProperty("Formats").GetValue(null));
+
+                var doc = NewDocument(folder, "en");
+                var other = doc.Formatting.ExportFormatting;
+                doc.Formatting.ExportFormatting = TestFormatPlugin.FormatsString;
+                doc.Root.Items.Single().Value["en"] = "Play";
+                Assert.True((bool)connector.GetMethod("Import").Invoke(null, new object[] { doc }));
+                Assert.Equal("Jouer", doc.Root.Items.Single().Value["en"]);
+                connector.GetMethod("Export").Invoke(null, new object[] { doc, true });
+                Assert.Equal("exported", doc.PluginData);
+
+                doc.Formatting.ExportFormatting = other;
+                object imported = null;
+                var errors = Host.Logged(() => imported = connector.GetMethod("Import").Invoke(null, new object[] { doc }));
+                Assert.False((bool)imported);
+                Assert.Contains(errors, line => line.Contains("Format \"" + other + "\" not supported"));
+            }
+        }
+        finally
+        {
+            Directory.Delete(pluginsPath, true);
+        }
+    }
+}
+
+/// <summary>A format plugin: the test copies this assembly into the Plugins folder.</summary>
+public static class TestFormatPlugin
+{
+    public static string FormatsString { get { return "Test plugin format"; } }
+
+    public static bool HasImportForm { get { return true; } }
+
+    public static string Import(string fileName, string xml)
+    {
+        return xml.Replace("Play", "Jouer");
+    }
+
+    public static object Export(string fileName, string xml, bool quick)
+    {
+        return "exported";
+    }
 }

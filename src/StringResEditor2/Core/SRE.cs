@@ -254,9 +254,32 @@ namespace StringResEditor2.Core.PluginsSupport
 			}
 		}
 
+		/// <summary>
+		/// Loads every DLL in the Plugins folder beside the program and registers each public type
+		/// with a FormatsString property as a plugin under that format name.
+		/// </summary>
 		public static void Init()
 		{
-			return;
+			var pluginsPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins");
+			if (!System.IO.Directory.Exists(pluginsPath))
+			{
+				return;
+			}
+			AppDomain.CurrentDomain.AssemblyResolve -= CurrentDomainAssemblyResolve;
+			AppDomain.CurrentDomain.AssemblyResolve += CurrentDomainAssemblyResolve;
+			foreach (var fileName in System.IO.Directory.GetFiles(pluginsPath, "*.dll"))
+			{
+				var assembly = System.Reflection.Assembly.LoadFrom(fileName);
+				assemblies[assembly.FullName] = assembly;
+				foreach (var type in assembly.GetExportedTypes())
+				{
+					if (type.GetProperty("FormatsString") != null)
+					{
+						var plugin = new Plugin(type);
+						plugins[plugin.FormatsString] = plugin;
+					}
+				}
+			}
 		}
 
 		private static System.Reflection.Assembly CurrentDomainAssemblyResolve(object sender, ResolveEventArgs args)
