@@ -120,6 +120,12 @@ public class DocumentTests
             copy.LoadDocument(file);
             Assert.Equal("plugin state", copy.PluginData);
             Assert.Equal(before, copy.GetCurrentXml().OuterXml);
+            var foreign = new Document { PluginData = new Version(1, 2) }.PluginDataString;
+            copy.PluginDataString = foreign;
+            Assert.Null(copy.PluginData);
+            Assert.Null(new DocumentXmlProxy { PluginDataString = foreign }.PluginData);
+            copy.PluginDataString = new Document { PluginData = new List<string> { "kept" } }.PluginDataString;
+            Assert.Equal(new[] { "kept" }, (List<string>)copy.PluginData);
 
             var changes = new List<string>();
             copy.FindItemByID(5).PropertyChanged += (sender, e) => changes.Add(e.PropertyName);
@@ -196,6 +202,7 @@ public class DocumentTests
             Assert.False(doc.CheckIfIdFree(0));
             Assert.False(doc.CheckIfIdFree(2));
             Assert.True(doc.CheckIfIdFree(4));
+            Assert.True(new Document().CheckIfIdFree(1));
             doc.ReserveID(10);
             Assert.False(doc.CheckIfIdFree(10));
             Assert.Equal(11, doc.GetFirstFreeID());

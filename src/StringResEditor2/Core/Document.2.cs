@@ -122,7 +122,8 @@ namespace  StringResEditor2.Core
         {
             XmlTextReader tr = new XmlTextReader(GetLockFileName());
             XmlDocument doc = new XmlDocument();
-            doc.Load(tr);
+            using (tr)
+                doc.Load(tr);
 
             if (doc.DocumentElement.Name != "stringreseditlock")
             {
@@ -139,8 +140,6 @@ namespace  StringResEditor2.Core
                 LockTime = lockTime,
                 ProjectName = this.doc.ProjectName,
             };
-
-            tr.Close();
 
             return tmp;
         }
@@ -421,7 +420,7 @@ namespace  StringResEditor2.Core
         public void RemoveGroup(Group what)
         {
             Groups.Remove(what);
-            NotifyPropertyChanged("Group");
+            NotifyPropertyChanged("Groups");
         }
 
         public void RemoveItem(Item what)
@@ -1256,6 +1255,7 @@ namespace  StringResEditor2.Core
             Item tmp = new Item(Doc);
 
             tmp.Alias = Alias;
+            tmp.Comment = Comment;
             tmp.Id = Id;
             tmp.Link = Link;
             tmp.Parent = Parent;

@@ -68,6 +68,7 @@ namespace StringResEditor2.Core
                 {
                     serializationStream = new MemoryStream(Convert.FromBase64String(value));
                     BinaryFormatter formatter = new BinaryFormatter();
+                    formatter.Binder = new Common.PluginsSupport.PluginDataBinder();
                     PluginData = formatter.Deserialize(serializationStream);
                     serializationStream.Close();
                 }
@@ -339,7 +340,7 @@ namespace StringResEditor2.Core
             }
             HashSet<int> stock = new HashSet<int>();
             ConstructIdSet(Root, stock);
-            return (stock.Max() < id && reservedIds < id);
+            return (stock.DefaultIfEmpty().Max() < id && reservedIds < id);
         }
 
         public StringResEditor2.Core.Group FindGroupByDN(string dn)
@@ -478,7 +479,8 @@ namespace StringResEditor2.Core
             XmlTextReader reader = new XmlTextReader(path);
             reader.XmlResolver = null;
             XmlDocument doc = new XmlDocument();
-            doc.Load(reader);
+            using (reader)
+                doc.Load(reader);
             this.OriginalXml = doc;
             this.ClearDocument();
             if (doc.DocumentElement.Name != "stringreseditdata2")
@@ -642,7 +644,6 @@ namespace StringResEditor2.Core
                     Languages[2].UsingLang = true;
                 }
             }
-            reader.Close();
             
             foreach (StringResEditor2.Core.Item item in Root.GetAllDescendantItems())
             {
@@ -658,7 +659,8 @@ namespace StringResEditor2.Core
             XmlTextReader reader = new XmlTextReader(fileName);
             reader.XmlResolver = null;
             XmlDocument doc = new XmlDocument();
-            doc.Load(reader);
+            using (reader)
+                doc.Load(reader);
             this.ClearDocument();
 
             if ((doc.DocumentElement.Name != "stringreseditdata") || (doc.DocumentElement.Attributes["version"].Value != "1.0"))
@@ -693,7 +695,6 @@ namespace StringResEditor2.Core
             this.LoadGroupFromLegacyFormat(doc.DocumentElement.FirstChild, Root);
             root = Enumerable.First<StringResEditor2.Core.Group>(root.Groups);
             root.Parent = null;
-            reader.Close();
             return true;
         }
 

@@ -42,6 +42,7 @@ namespace Common.PluginsSupport.XmlProxies
                 try {
                     ms = new MemoryStream(Convert.FromBase64String(value));
                     var binaryFormatter = new BinaryFormatter();
+                    binaryFormatter.Binder = new PluginDataBinder();
                     PluginData = binaryFormatter.Deserialize(ms);
                     ms.Close();
                 } catch {
