@@ -142,5 +142,6 @@ public class LogglyLogs : MonoBehaviour
     {
         var sendLog = new WWW(Url, form);
         yield return sendLog;
+        sendLog.Dispose();
     }
 }

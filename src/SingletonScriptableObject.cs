@@ -1,3 +1,4 @@
+using System.Linq;
 using FullInspector;
 using UnityEngine;
 
@@ -26,7 +27,7 @@ public abstract class SingletonScriptableObject<T> : BaseScriptableObject where 
 				}
 				if(instance==null)
 				{
-					instance = Resources.Load<T>(string.Empty);
+					instance = Resources.LoadAll<T>(string.Empty).FirstOrDefault();
 				}
 				if (instance == null)
 					throw new System.Exception (string.Format ("{0} not found in resources", typeof(T).FullName));

@@ -21,6 +21,8 @@ namespace Configs
 
     public class MissingConfig : SingletonScriptableObject<MissingConfig> { }
 
+    public class NamedConfig : SingletonScriptableObject<NamedConfig> { }
+
     public class WrongConfig : SingletonScriptableObject<GameConfig> { }
 }
 
@@ -199,7 +201,7 @@ public class GameComponentTests
                 revision.UpdateRevision();
                 Assert.Equal(System.Text.RegularExpressions.Regex.Match(Run(wc, "svn", "info"), @"Revision: (\d+)").Groups[1].Value, revision.SvnRevision);
                 Assert.Equal("1", revision.SvnRevision);
-                Assert.Equal(Run(wc, "git", "rev-parse --short HEAD"), revision.GitRevision);
+                Assert.Equal(Run(wc, "git", "rev-parse --short HEAD").Trim(), revision.GitRevision);
             }
             finally
             {
@@ -249,6 +251,8 @@ public class GameComponentTests
             Assert.Equal(3, GameConfig.Instance.Level);
             Assert.Same(GameConfig.Instance, GameConfig.Instance);
             Assert.NotNull(Configs.PathConfig.Instance);
+            folder.File("Resources/Configs/Named.json", "{\"$type\":\"Configs.NamedConfig, Tests\"}");
+            Assert.NotNull(Configs.NamedConfig.Instance);
             Assert.Equal("Configs.MissingConfig not found in resources", Assert.Throws<Exception>(() => Configs.MissingConfig.Instance).Message);
             var refused = Assert.Throws<TargetInvocationException>(() => ScriptableObject.CreateInstance<Configs.WrongConfig>());
             Assert.IsType<InvalidOperationException>(refused.InnerException);

@@ -69,6 +69,15 @@ public class SdkTests
             Assert.True(Engine.QuitRequested);
             Engine.Reset();
             Assert.Equal("TempSDK", Start(folder, "").PlatfromName());
+            Engine.Reset();
+            var shipped = File.ReadAllText(Path.Combine(folder.Path, "Resources", "SDKSettings.json"));
+            folder.File("Resources/SDKSettings.json", System.Text.RegularExpressions.Regex.Replace(shipped, @"""SDKs"": \[[^\]]*\]", "\"SDKs\": [ null ]"));
+            Assert.Equal("TempSDK", SDK.SDK.GetOrCreate().PlatfromName());
+            Engine.Reset();
+            var placed = new GameObject("SDK").AddComponent<SDK.SDK>();
+            Assert.DoesNotContain(Host.Logged(() => Engine.RunFrame()), l => l.Contains("NullReferenceException"));
+            Assert.Same(placed, SDK.SDK.GetOrCreate());
+            Assert.Equal("TempSDK", placed.PlatfromName());
 
             Engine.Reset();
             File.Delete(Path.Combine(folder.Path, "Resources", "SDKSettings.json"));

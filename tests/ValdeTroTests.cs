@@ -28,6 +28,7 @@ public class ValdeTroTests
         manager.ButtonText = new GameObject("Session").AddComponent<Text>();
         manager.BalanceText = new GameObject("Balance").AddComponent<Text>();
         manager.Console = new GameObject("Console");
+        manager.Console.SetActive(false);
         return manager;
     }
 
@@ -100,6 +101,8 @@ public class ValdeTroTests
                 manager.ToggleSession();
                 Assert.True(Engine.RunUntil(() => manager.ApiStatus.text.Contains("Server-side session check unavailable")));
                 Assert.Contains("\nServer-side session check unavailable. Run faux game server to enable it.", manager.ApiStatus.text);
+                ValdeTroApi.Instance.ShowInvoice(new Uuid64(1), false);
+                Assert.True(Engine.RunUntil(() => manager.BalanceText.text.StartsWith("PLAYER BALANCE")));
             }
             finally
             {

@@ -25,6 +25,7 @@ namespace Balance {
             try {
                 var process = Process.Start(info);
                 var value = process.StandardOutput.ReadToEnd();
+                process.Dispose();
 
                 // Takes the text between the two markers. For example, "Revision: 812\nNode Kind:"
                 // gives " 812\n", which is trimmed to "812".
@@ -49,9 +50,9 @@ namespace Balance {
             try {
                 var process = Process.Start(info);
                 var value = process.StandardOutput.ReadToEnd();
+                process.Dispose();
 
-                // Stored untrimmed, so the value keeps git's trailing newline.
-                GitRevision = value;
+                GitRevision = value.Trim();
             } catch (System.SystemException ex) {
                 LogModule<LogModuleConfigs.Global>.e(ex.Message);
                 GitRevision = "unavailable";

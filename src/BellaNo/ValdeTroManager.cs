@@ -363,6 +363,7 @@ namespace BellaNo
             if (www.isNetworkError)
             {
                 ApiStatusAdd("\nServer-side session check unavailable. Run faux game server to enable it.");
+                www.Dispose();
                 yield break;
             }
 
@@ -370,14 +371,16 @@ namespace BellaNo
 
             try
             {
-                rawData = JsonConvert.DeserializeObject<AuthJson>(www.downloadHandler.text);
+                rawData = JsonConvert.DeserializeObject<AuthJson>(www.downloadHandler.text) ?? throw new JsonException("Empty response");
             }
             catch
             {
                 Debug.LogError("Bad response from server:");
                 Debug.LogError(www.downloadHandler.text);
+                www.Dispose();
                 yield break;
             }
+            www.Dispose();
 
             ApiStatusAdd("\nServer-side session validation passed. User is " + rawData.UserUuid);
 
@@ -405,6 +408,7 @@ namespace BellaNo
                 // Shows the raw response body, whatever the server returned.
                 BalanceText.text = "PLAYER BALANCE: \n" + www2.downloadHandler.text + ">";
             }
+            www2.Dispose();
         }
 
         UnityWebRequest MakeJsonRequest(string url, string body = null, string verb = "POST")
@@ -447,6 +451,7 @@ namespace BellaNo
             {
                 ApiStatusAdd("\nNETWORK ERROR");
             }
+            www.Dispose();
         }
 
         public void Update()
@@ -478,13 +483,13 @@ namespace BellaNo
                         TryingFlag = false;
                     }
                 }
-                // Locked because Enqueue may be called from the SDK event callbacks.
-                lock (_executionQueue)
+            }
+            // Locked because Enqueue may be called from the SDK event callbacks.
+            lock (_executionQueue)
+            {
+                while (_executionQueue.Count > 0)
                 {
-                    while (_executionQueue.Count > 0)
-                    {
-                        _executionQueue.Dequeue().Invoke();
-                    }
+                    _executionQueue.Dequeue().Invoke();
                 }
             }
         }
@@ -526,11 +531,11 @@ namespace BellaNo
                 if (Input.GetKeyDown(code))
                 {
                     CurrentPassword.Enqueue(code);
-                    // Trimmed to the last five keys; the comparison happens only on presses that
-                    // overflow the queue.
+                    // Trimmed to the last five keys, which are compared once there are five.
                     if (CurrentPassword.Count > Password.Length)
-                    {
                         CurrentPassword.Dequeue();
+                    if (CurrentPassword.Count == Password.Length)
+                    {
                         if (ComparePassword(Password, CurrentPassword.ToArray()))
                         {
                             if (Console != null)

@@ -101,6 +101,7 @@ namespace SDK
         public void Destroy()
         {
             KongregateAPI_Shutdown();
+            Instance = null;
         }
         
         public string FilterWords(string words)

@@ -333,8 +333,9 @@ namespace SDK
             {
                 GalaxyInstance.Friends().SendInvitation(new Galaxy.Api.GalaxyID(u64), connectMessage);
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                Log.e("[Invite] failed {0}", exception);
             }
           
         }

@@ -64,7 +64,7 @@ namespace SDK
                     Instance.Settings = settings;
                     // impl is assigned before Init, and Init falls back to TempSDK when it is null
                     // or when its Init fails.
-                    Instance.impl = settings.SDK.GetSDK();
+                    Instance.impl = settings.SDK != null ? settings.SDK.GetSDK() : null;
                     Instance.Init();
                 }
                 else
@@ -106,10 +106,17 @@ namespace SDK
             Instance = null;
         }
 
+        void Start()
+        {
+            // An SDK component placed in a scene directly has no impl until it starts here.
+            if (impl == null)
+                Init();
+        }
+
         void Update()
         {
             // This has no null check, unlike the other calls. It relies on Init always assigning
-            // impl.
+            // impl, from GetOrCreate or from Start.
             impl.Update();
         }
 

@@ -68,6 +68,13 @@ namespace UnityEngine.Networking
             return new UnityWebRequestAsyncOperation { task = Task.Run(() => Perform()) };
         }
 
+        /// <summary>Drops the request's buffers, as the engine frees its native ones.</summary>
+        public void Dispose()
+        {
+            uploadHandler = null;
+            downloadHandler = null;
+        }
+
         void Perform()
         {
             try
@@ -144,11 +151,12 @@ namespace UnityEngine
 
     public class WWW : CustomYieldInstruction
     {
+        readonly UnityWebRequest request;
         readonly UnityWebRequestAsyncOperation operation;
 
         public WWW(string url, WWWForm form)
         {
-            var request = new UnityWebRequest(url, "POST")
+            request = new UnityWebRequest(url, "POST")
             {
                 uploadHandler = new UploadHandlerRaw(form.data),
                 downloadHandler = new DownloadHandlerBuffer()
@@ -160,6 +168,11 @@ namespace UnityEngine
         public override bool keepWaiting
         {
             get { return !operation.isDone; }
+        }
+
+        public void Dispose()
+        {
+            request.Dispose();
         }
     }
 }

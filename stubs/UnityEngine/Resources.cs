@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine
@@ -50,6 +51,33 @@ namespace UnityEngine
             if (asset != null)
                 loaded[key] = asset;
             return asset;
+        }
+
+        /// <summary>
+        /// Every asset of type T under path in the Resources folders. A JSON asset names its
+        /// script by a "$type" at its top, as the engine's asset file does; one without it is
+        /// of no type here.
+        /// </summary>
+        public static T[] LoadAll<T>(string path) where T : Object
+        {
+            var assets = new List<T>();
+            if (!Directory.Exists(Application.dataPath))
+                return assets.ToArray();
+            foreach (var folder in Directory.GetDirectories(Application.dataPath, "Resources", SearchOption.AllDirectories))
+            {
+                var dir = Path.Combine(folder, path);
+                if (!Directory.Exists(dir))
+                    continue;
+                foreach (var file in Directory.GetFiles(dir, "*.json", SearchOption.AllDirectories))
+                {
+                    var json = JToken.Parse(File.ReadAllText(file)) as JObject;
+                    var script = json == null ? null : json.Value<string>("$type");
+                    var type = script == null ? null : Type.GetType(script);
+                    if (type != null && typeof(T).IsAssignableFrom(type))
+                        assets.Add((T)Load(Path.ChangeExtension(file.Substring(folder.Length + 1), null), type));
+                }
+            }
+            return assets.ToArray();
         }
 
         internal static void UnloadAll()
