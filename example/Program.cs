@@ -35,6 +35,7 @@ namespace Example
                 Environment.SetEnvironmentVariable("http_proxy", logInput.Url);
                 Environment.SetEnvironmentVariable("no_proxy", "127.0.0.1,localhost");
                 WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy();
+                ServicePointManager.ServerCertificateValidationCallback = LocalHttpServer.TrustStandIns;
                 if (!args.Contains("--outside-steam"))
                     StartThroughSteam();
 

@@ -45,7 +45,7 @@ public class LogglyLogs : MonoBehaviour
         if (Debug.isDebugBuild == false && EnableInRelease == false)
             return;
 
-        Url = string.Format("http://logs-01.loggly.com/inputs/{0}/tag/Unity3D", Token);
+        Url = string.Format("https://logs-01.loggly.com/inputs/{0}/tag/Unity3D", Token);
         Logger.OnLogEvent += HandleLog;
     }
 

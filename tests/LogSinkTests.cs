@@ -165,6 +165,7 @@ public class LogSinkTests
             Host.NewSession(folder);
             Environment.SetEnvironmentVariable("http_proxy", server.Url);
             WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy();
+            ServicePointManager.ServerCertificateValidationCallback = Servers.LocalHttpServer.TrustStandIns;
             Action<WWWForm> addField = form => form.AddField("Scene", "test");
             LogglyLogs.OnHandle += addField;
             PhotonNetwork.JoinLocalRoom("room 1", 7);
@@ -179,6 +180,7 @@ public class LogSinkTests
 
                 var form = server.Received.Single();
                 Assert.Equal("t2", server.LastToken);
+                Assert.True(server.LastSecure);
                 Assert.Equal("Log", form["LEVEL"]);
                 Assert.Equal("hello log", form["Message"]);
                 Assert.Equal(string.Empty, form["Stack_Trace"]);
@@ -208,6 +210,7 @@ public class LogSinkTests
                 PhotonNetwork.LeaveLocalRoom();
                 Environment.SetEnvironmentVariable("http_proxy", null);
                 WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy();
+                ServicePointManager.ServerCertificateValidationCallback = null;
             }
         }
     }

@@ -23,12 +23,16 @@ namespace Servers
         /// <summary>The token named in the last request's path.</summary>
         public string LastToken { get; private set; }
 
+        /// <summary>Whether the last request came inside a TLS tunnel.</summary>
+        public bool LastSecure { get; private set; }
+
         protected override KeyValuePair<int, string> Handle(HttpRequestData request)
         {
             var parts = request.Path.Trim('/').Split('/');
             if (request.Method != "POST" || parts.Length != 4 || parts[0] != "inputs" || parts[2] != "tag")
                 return new KeyValuePair<int, string>(404, "not found");
             LastToken = parts[1];
+            LastSecure = request.Secure;
             var fields = new Dictionary<string, string>();
             foreach (var pair in request.Body.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
             {

@@ -65,7 +65,8 @@ namespace UnityEngine.Networking
 
         public UnityWebRequestAsyncOperation Send()
         {
-            return new UnityWebRequestAsyncOperation { task = Task.Run(() => Perform()) };
+            // Each request has its own thread, as in the engine, so a slow one holds up no other.
+            return new UnityWebRequestAsyncOperation { task = Task.Factory.StartNew(Perform, TaskCreationOptions.LongRunning) };
         }
 
         /// <summary>Drops the request's buffers, as the engine frees its native ones.</summary>
