@@ -41,8 +41,12 @@ namespace UnityEngine
         public static Object Load(string path, Type type)
         {
             var file = FindFile(path);
-            if (file == null)
-                return null;
+            return file == null ? null : LoadFile(file, type);
+        }
+
+        /// <summary>The asset in this file as the given type, created once.</summary>
+        static Object LoadFile(string file, Type type)
+        {
             var key = file + "|" + type.FullName;
             Object asset;
             if (loaded.TryGetValue(key, out asset) && asset)
@@ -74,7 +78,7 @@ namespace UnityEngine
                     var script = json == null ? null : json.Value<string>("$type");
                     var type = script == null ? null : Type.GetType(script);
                     if (type != null && typeof(T).IsAssignableFrom(type))
-                        assets.Add((T)Load(Path.ChangeExtension(file.Substring(folder.Length + 1), null), type));
+                        assets.Add((T)LoadFile(file, type));
                 }
             }
             return assets.ToArray();
